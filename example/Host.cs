@@ -80,7 +80,9 @@ public class Host
             case "quit":
                 return false;
             case "colonist" when words[1] == "add":
-                pawns.Add(new Pawn { ThingID = "Human" + (pawns.Count + away.Count + 1), LabelShort = words[2] });
+                // Numbered past every colonist known, loaded ones included, so ThingIDs stay unique.
+                int number = pawns.Concat(away).Select(p => int.Parse(p.ThingID.Substring("Human".Length))).DefaultIfEmpty().Max() + 1;
+                pawns.Add(new Pawn { ThingID = "Human" + number, LabelShort = words[2] });
                 break;
             case "colonist" when words[1] == "leave":
                 away.Add(Colonist(pawns, words[2]));
