@@ -25,7 +25,6 @@ namespace WorkProfiles
         private const int MaxNameLength = 9;
 
         public Dialog_CreateProfile(List<WorkProfile> profiles, Action<WorkProfile> onCreate)
-    : base(null)
         {
             existingProfiles = profiles;
             this.onCreate = onCreate;

@@ -130,7 +130,8 @@ namespace WorkProfiles
             // Сохраняем PawnPriorities
             List<string> pawnKeys = null;
             // Stored as parallel lists: the colonist IDs, then for each colonist a list of work
-            // type names and a list of priorities in matching order.
+            // type names and a list of priorities in matching order, each under its own numbered
+            // label, since a list of lists cannot be saved as values.
             List<List<string>> workKeys = null;
             List<List<int>> workValues = null;
 
@@ -147,14 +148,28 @@ namespace WorkProfiles
                     workValues.Add(dict.Values.ToList());
                 }
                 Scribe_Collections.Look(ref pawnKeys, "pawnKeys", LookMode.Value);
-                Scribe_Collections.Look(ref workKeys, "workKeys", LookMode.Value);
-                Scribe_Collections.Look(ref workValues, "workValues", LookMode.Value);
+                for (int i = 0; i < pawnKeys.Count; i++)
+                {
+                    var keys = workKeys[i];
+                    var values = workValues[i];
+                    Scribe_Collections.Look(ref keys, "workKeys" + i, LookMode.Value);
+                    Scribe_Collections.Look(ref values, "workValues" + i, LookMode.Value);
+                }
             }
             else if (Scribe.mode == LoadSaveMode.LoadingVars)
             {
                 Scribe_Collections.Look(ref pawnKeys, "pawnKeys", LookMode.Value);
-                Scribe_Collections.Look(ref workKeys, "workKeys", LookMode.Value);
-                Scribe_Collections.Look(ref workValues, "workValues", LookMode.Value);
+                workKeys = new List<List<string>>();
+                workValues = new List<List<int>>();
+                for (int i = 0; pawnKeys != null && i < pawnKeys.Count; i++)
+                {
+                    List<string> keys = null;
+                    List<int> values = null;
+                    Scribe_Collections.Look(ref keys, "workKeys" + i, LookMode.Value);
+                    Scribe_Collections.Look(ref values, "workValues" + i, LookMode.Value);
+                    workKeys.Add(keys);
+                    workValues.Add(values);
+                }
 
                 // Entries pair up by index. A colonist whose lists are missing is skipped, uneven
                 // inner lists are cut to the shorter one, and a repeated work type keeps its last

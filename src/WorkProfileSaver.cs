@@ -74,6 +74,8 @@ namespace WorkProfiles
         {
             // Инициализируем списки
             if (Profiles == null) Profiles = new List<WorkProfile>();
+            // A profile that failed to load leaves a null entry, which is dropped here.
+            Profiles.RemoveAll(p => p == null);
             if (pawnLastProfile == null) pawnLastProfile = new Dictionary<string, WorkProfile>();
             if (pawnLastProfileKeys == null) pawnLastProfileKeys = new List<string>();
             if (pawnLastProfileValues == null) pawnLastProfileValues = new List<WorkProfile>();
@@ -169,7 +171,7 @@ namespace WorkProfiles
             base.MapComponentUpdate();
 
             // Выполняем обновление DefaultProfile только один раз, когда пешки загружены
-            if (!hasUpdatedDefaultProfile && Find.CurrentMap != null && Find.TickManager.TicksGame > 0)
+            if (!hasUpdatedDefaultProfile && Find.CurrentMap == map && Find.TickManager.TicksGame > 0)
             {
                 // Once game time has started, a DefaultProfile with no stored priorities is filled
                 // from the colonists' live settings. The flag is set even when nothing was
@@ -183,7 +185,7 @@ namespace WorkProfiles
             }
 
             // Выполняем применение начального профиля только один раз
-            if (!hasAppliedInitialProfile && CurrentProfile != null && Find.CurrentMap != null && Find.TickManager.TicksGame > 0)
+            if (!hasAppliedInitialProfile && CurrentProfile != null && Find.CurrentMap == map && Find.TickManager.TicksGame > 0)
             {
                 CurrentProfile.ApplyToPawns();
                 hasAppliedInitialProfile = true;
@@ -208,7 +210,7 @@ namespace WorkProfiles
         {
             // Every colonist with work settings is recorded on the current profile on each update,
             // so a save stores the profile that was current for each colonist present.
-            foreach (var pawn in Find.CurrentMap.mapPawns.FreeColonists)
+            foreach (var pawn in map.mapPawns.FreeColonists)
             {
                 if (pawn.workSettings != null)
                 {
@@ -230,7 +232,7 @@ namespace WorkProfiles
 
             var defaultProfile = Profiles.FirstOrDefault(p => p.Name == "DefaultProfile".Translate());
 
-            foreach (var pawn in Find.CurrentMap.mapPawns.FreeColonists)
+            foreach (var pawn in map.mapPawns.FreeColonists)
             {
                 if (pawn.workSettings == null) continue;
                 string pawnId = pawn.ThingID;
@@ -265,7 +267,7 @@ namespace WorkProfiles
             // Rebuilt on each call, so colonists who leave the map drop out and count as new when
             // they return.
             previousPawnIds.Clear();
-            foreach (var pawn in Find.CurrentMap.mapPawns.FreeColonists)
+            foreach (var pawn in map.mapPawns.FreeColonists)
             {
                 if (pawn.workSettings != null)
                 {

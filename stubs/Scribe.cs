@@ -104,7 +104,13 @@ namespace Verse
         {
             var className = (string)element.Attribute("Class");
             var type = className == null ? baseType : AppDomain.CurrentDomain.GetAssemblies()
-                .Select(a => a.GetType(className)).First(t => t != null);
+                .Select(a => a.GetType(className)).FirstOrDefault(t => t != null);
+            // As in the game, an item whose class is gone is an error and loads as null.
+            if (type == null)
+            {
+                Console.WriteLine($"Error: no class {className} to load");
+                return null;
+            }
             var obj = (IExposable)Activator.CreateInstance(type, ctorArgs);
             loadedNodes[obj] = element;
             ExposeIn(obj, element);
@@ -122,22 +128,15 @@ namespace Verse
         internal static object Resolve(string id) =>
             id != null && references.TryGetValue(id, out var found) ? found : null;
 
-        /// <summary>The content of a value: plain text, or an li element per item of a list.</summary>
-        internal static object ValueContent(object value) =>
-            value is IList list ? list.Cast<object>().Select(item => new XElement("li", ValueContent(item))) : value;
+        /// <summary>A value is saved as plain text, as in the game; a list is written as its type name.</summary>
+        internal static object ValueContent(object value) => value is IList ? value.ToString() : value;
 
+        /// <summary>Plain text read as a simple type; like the game, any other type is an error and loads as null.</summary>
         internal static object ParseValue(Type type, XElement element)
         {
-            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
-            {
-                var list = (IList)Activator.CreateInstance(type);
-                foreach (var li in element.Elements("li"))
-                {
-                    list.Add(ParseValue(type.GetGenericArguments()[0], li));
-                }
-                return list;
-            }
-            return Convert.ChangeType(element.Value, type, CultureInfo.InvariantCulture);
+            if (typeof(IConvertible).IsAssignableFrom(type)) return Convert.ChangeType(element.Value, type, CultureInfo.InvariantCulture);
+            Console.WriteLine($"Error: cannot read a {type.Name} from a saved value");
+            return null;
         }
     }
 

@@ -19,11 +19,6 @@ namespace Verse
         {
         }
 
-        /// <summary>Takes the game's window layer; the stand-in has one layer only.</summary>
-        protected Window(object layer)
-        {
-        }
-
         public virtual Vector2 InitialSize => new Vector2(500f, 500f);
 
         public abstract void DoWindowContents(Rect inRect);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -172,6 +173,19 @@ public class JobTests
         Assert.Contains("Bob: Cooking 0, Hauling 3, Growing 0, Mining 0", output);
         Assert.Contains("Ann: Cooking 1, Hauling 0, Growing 0, Mining 0", output);
         Assert.Equal("Farm", (string)Saver.GetPawnLastProfile()["Human1"].Name);
+
+        // A second map's component, updated too, keeps to its own map's colonists.
+        var other = new Map();
+        other.mapPawns.pawns.Add(new Pawn { ThingID = "Human9", LabelShort = "Cy" });
+        dynamic second = Activator.CreateInstance(Host.ModAssembly.GetType("WorkProfiles.WorkProfileManager"), other);
+        dynamic mine = Activator.CreateInstance(Host.ModAssembly.GetType("WorkProfiles.WorkProfile"), "Mine");
+        mine.PawnPriorities["Human2"] = new Dictionary<string, int> { ["Mining"] = 1 };
+        second.Profiles.Add(mine);
+        second.CurrentProfile = mine;
+        second.MapComponentUpdate();
+        Assert.Contains("Bob: Cooking 0, Hauling 3, Growing 0, Mining 0", Run("look"));
+        Assert.Equal(0, (int)second.Profiles[0].PawnPriorities.Count);
+        Assert.Equal("Human9", string.Join(",", second.GetPawnLastProfile().Keys));
     }
 
     [Fact]
@@ -265,6 +279,11 @@ public class JobTests
         var uneven = Regex.Replace(saved, "<li>" + ids[1] + "</li>", "<li>" + ids[0] + "</li>");
         output = LoadEdited(uneven.Replace("<li>Human2</li>\n      </pawnLastProfileKeys>", "</pawnLastProfileKeys>"));
         Assert.Contains("Ann: Cooking 4, Hauling 0, Growing 0, Mining 0", output);
+
+        // A profile whose class is gone loads as null; the rest of the game carries on.
+        output = LoadEdited(saved.Replace("<li>\n          <name>Farm", "<li Class=\"Gone\">\n          <name>Farm")) + Run("tick 101", "look");
+        Assert.Contains("button: Default\nbox:", output);
+        Assert.DoesNotContain("button: Farm", output);
     }
 
     [Fact]
