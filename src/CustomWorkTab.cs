@@ -135,7 +135,7 @@ namespace WorkProfiles
                 // Clicking the active profile's button does nothing. The active profile is marked
                 // by a translucent box drawn 2 pixels larger on each side.
                 bool isActive = ProfileManager.Profiles[i] == ProfileManager.CurrentProfile;
-                if (Widgets.ButtonText(profileButtonRect, ProfileManager.Profiles[i].Name, true, false, isActive ? Color.white : Color.white, true))
+                if (Widgets.ButtonText(profileButtonRect, ProfileManager.Profiles[i].Name, true, false, Color.white, true))
                 {
                     if (!isActive)
                     {
