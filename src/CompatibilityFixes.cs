@@ -25,7 +25,7 @@ namespace WorkProfiles
 						var pawnLastProfile = saver.GetPawnLastProfile();
 
 						// Собираем ключи для удаления
-						var keysToRemove = new System.Collections.Generic.List<string>();
+						var keysToRemove = new List<string>();
 							foreach (var kvp in pawnLastProfile)
 						{
 							// Keys are collected first and removed afterwards, because a

@@ -31,7 +31,7 @@ namespace WorkProfiles
         // Функция для safe-загрузки текстуры
         private static Texture2D LoadTexture(string path)
         {
-            return Verse.ContentFinder<Texture2D>.Get(path, false);
+            return ContentFinder<Texture2D>.Get(path, false);
         }
 
         // Получаем менеджер профилей

@@ -4,7 +4,6 @@
  */
 using RimWorld;
 using Verse;
-using WorkProfiles;
 
 namespace WorkProfiles
 {
